@@ -1,0 +1,21 @@
+namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.TaskActions.Configuration
+{
+    using System.Runtime.Serialization;
+    using ElteLix.AssetManagement.Library.TaskFramework;
+
+    /// <summary>
+    /// Defines the values and acts as a wrapper for defining what SuppliesConfiguration should contain
+    /// </summary>
+    [DataContract(Namespace = Namespaces.TaskActions.Configuration)]
+    [TaskActionConfiguration]
+    public partial class SuppliesConfiguration : BaseDeviceProviderConfiguration
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SuppliesConfiguration"/> class.
+        /// </summary>
+        public SuppliesConfiguration()
+            : base()
+        {
+        }
+    }
+}
