@@ -12,6 +12,7 @@ using System.Security;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 
+using ElteLix.AssetManagement.Library.Communications;
 using ElteLix.ManagedPrintServices.Client.Agent.Contracts;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Utilities;
@@ -187,7 +188,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 		{
 			var start = blob[0] == '|' ? blob.IndexOf<byte>(new[] { (byte)'|' }, 1) : 0;
 			var end = start == -1 ? blob.IndexOf<byte>(new[] { (byte)'|' }) : start;
-			var len = end == -1 ? 0 : int.Parse(Encoding.Default.GetString(blob.Take(end).ToArray()));
+			var len = end == -1 ? 0 : int.Parse(Encoding.Default.GetString(blob.Skip(1).Take(end - 1).ToArray()));
 			return AesPasswordEncryption.DecryptWithFactorySecret(blob.Skip(1 + end).ToArray());
 		}
 		public static byte[] DecryptMPSCustomerSecretV1(string password, byte[] blob)

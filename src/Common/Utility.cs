@@ -21,6 +21,7 @@ using Microsoft.Win32;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Integration;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Logging;
+using ElteLix.ManagedPrintServices.Client.Agent.Common.Security;
 using ElteLix.ManagedPrintServices.Client.Agent.Contracts;
 using ElteLix.ManagedPrintServices.Client.Agent.Contracts.DeviceInformation;
 

@@ -152,7 +152,13 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
     public class AgentRegistrationRequest : BaseDataContract
     {
         [DataMember(IsRequired = true)]
-        public int Version;
+        public string Version;
+
+        [DataMember]
+        public string AgentGuid;
+
+        [DataMember]
+        public string Info;
 
         [DataMember(IsRequired = true)]
         public CustomerKeys CustomerKeys;
@@ -161,6 +167,15 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
     [DataContract(Namespace = Constants.AgentContractsNamespace)]
     public class AgentRegistrationResponse : BaseDataContract
     {
+        [DataMember]
+        public int Status;
+
+        [DataMember]
+        public string Message;
+
+        [DataMember]
+        public AgentRegistrationData Data;
+
         [DataMember(IsRequired = true)]
         public string AgentGuid;
 
@@ -258,6 +273,12 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
         /// </summary>
         [DataMember]
         public string SitePassword;
+
+        [DataMember]
+        public string StrongPublicKey;
+
+        [DataMember]
+        public string WeakPublicKey;
     }
 
     /// <summary>

@@ -20,6 +20,6 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
         [WebInvoke(RequestFormat = WebMessageFormat.Json,
             UriTemplate = "{agentGuid}/CustomerKeys?sitePassword={sitePassword}", Method = "GET",
             ResponseFormat = WebMessageFormat.Json)]
-        CustomerKeys AcquireCustomerKeys(string agentGuid, string sitePassword);
+        ServiceResponse<CustomerKeys> AcquireCustomerKeys(string agentGuid, string sitePassword);
     }
 }

@@ -32,6 +32,17 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
         [WebInvoke(RequestFormat = WebMessageFormat.Json,
             UriTemplate = "Register/{agentRegistrationCode}", Method = "POST",
             ResponseFormat = WebMessageFormat.Json)]
-        string RegisterAgent(string agentRegistrationCode, AgentRegistrationRequest agentRegistrationRequest);
+        AgentRegistrationResponse Register(string agentRegistrationCode, AgentRegistrationRequest agentRegistrationRequest);
+
+        /// <summary>
+        /// Updates the registration of an agent that is already registered.
+        /// </summary>
+        /// <param name="agentRegistrationRequest">The agent registration request.</param>
+        /// <returns>The registration</returns>
+        [OperationContract]
+        [WebInvoke(RequestFormat = WebMessageFormat.Json,
+            UriTemplate = "Update", Method = "POST",
+            ResponseFormat = WebMessageFormat.Json)]
+        AgentRegistrationResponse Update(AgentRegistrationRequest agentRegistrationRequest);
     }
 }

@@ -34,6 +34,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
 
         public ProductSettings Product { get; }
 
+        public ProductSettings ApplicationInfo => this.Product;
+
         public CommunicationConfiguration Communication { get; private set; }
 
         public AgentServiceConfiguration AgentService { get; private set; }

@@ -25,6 +25,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
 		public string ServerAgentsUrl { get { return this.ServerUrl + "/Agents"; } }
 		public string ServerRegistrationUrl { get { return this.ServerUrl + "/AgentRegistration"; } }
 		public string ServerUrl { get; set; } = DefaultServerUrl;
+		public string ConfigFilename { get { return System.IO.Path.Combine(AgentConfiguration.Instance.Product.RegistrationPath, "mastercert.pgz"); } }
 		public ProxyConfiguration Proxy { get; } = new ProxyConfiguration();
 
 		protected override string Name { get { return "Communication"; } }

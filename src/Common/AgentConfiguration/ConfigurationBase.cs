@@ -262,7 +262,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
 		#region Properties
 
 		protected XElement Config { get; private set; }
-		protected XNamespace NS { get; private set; } = AgentConfigurationManager.ConfigurationNamespace;
+		protected XNamespace NS { get; private set; } = Constants.AgentConfigurationNamespace;
 
 		protected abstract string Name { get; }
 

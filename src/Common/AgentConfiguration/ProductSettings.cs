@@ -67,7 +67,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
             finally
             {
                 // Runs even when the write failed, so no sentinel is left behind.
-                Utilities.Utility.TryDeleteFile(sentinelFileName);
+                Utility.TryDeleteFile(sentinelFileName);
             }
 
             return success;

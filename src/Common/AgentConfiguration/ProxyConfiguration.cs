@@ -80,7 +80,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
         /// Field initializers run before the constructor body, so this value is set by the time the
         /// constructor reads it.
         /// </summary>
-        private readonly ProxyType defaultProxyType = AgentConfiguration.ProxyType.None;
+        private readonly ProxyType defaultProxyType = ProxyType.None;
 
         #endregion Fields
 

@@ -8,6 +8,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.DeviceProcessing
     using System.Runtime.Serialization.Json;
     using System.ServiceModel;
     using AssetManagement.Library;
+    using AssetManagement.Library.Communications;
     using AssetManagement.Library.Instrumentation;
     using Contracts;
     using Contracts.DeviceInformation;

@@ -38,7 +38,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Integration
         {
             AgentConfiguration.ProxyConfiguration proxy = config.Proxy;
             // The system default is used when there is no proxy or its type is not Manual.
-            bool useSystemDefault = proxy == null || proxy.ProxyType != AgentConfiguration.ProxyType.Manual;
+            bool useSystemDefault = proxy == null || proxy.ProxyType != AgentConfiguration.ProxyType.Custom;
             string proxyUrl = String.Format(
                 "http://{0}:{1}", config.Proxy?.ServerAddress, config.Proxy?.ServerPort);
             string proxyUsername = config.Proxy?.Authentication?.Username;

@@ -10,7 +10,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
     /// Asset Management API always logs to the "Application" (EventLog) log. This class enables the MpsAgent to 
     /// configure asset logging to a new SourceName source log.
     /// </remarks>
-    internal sealed class AssetManagementLoggerAdapter : ILogger
+    internal sealed class AssetManagementLoggerAdapter : AssetManagement.Library.Logging.ILogger
     {
         /// <summary>
         /// The source name must be non-empty; it is stored for callers but every call below goes to

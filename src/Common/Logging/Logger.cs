@@ -84,8 +84,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
                             new FileLogger(sourceName, AgentConfiguration.AgentConfiguration.Instance.Product
                                     .DiagnosticsPath,
                                 IncludeVerbose,
-                                logCombined: true,
-                                logFileSizeInBytesBeforeRoll: loggingConfiguration.MaxLogFileSizeInMb * 1024L * 1024L));
+                                autoFlush: true,
+                                maxFileSizeInBytes: loggingConfiguration.MaxLogFileSizeInMb * 1024L * 1024L));
                     }
                 }
                 catch (Exception ex)
@@ -126,8 +126,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
 
                 AddLogger(
                     new FileLogger(sourceName, logFolder, includeVerbose,
-                        logCombined: true,
-                        logFileSizeInBytesBeforeRoll: logFileSizeInMb * 1024L * 1024L));
+                        autoFlush: true,
+                        maxFileSizeInBytes: logFileSizeInMb * 1024L * 1024L));
                 SourceName = sourceName ?? "";
             }
         }

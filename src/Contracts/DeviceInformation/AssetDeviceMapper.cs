@@ -9,6 +9,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using ElteLix.AssetManagement.Asset;
 using ElteLix.AssetManagement.Collectors;
+using AssetDataEnums = ElteLix.AssetManagement.Collectors.AssetDataEnums;
 using ElteLix.AssetManagement.Library;
 using ElteLix.AssetManagement.Library.ExtensionMethods;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Logging;

@@ -1,5 +1,4 @@
 using ElteLix.AssetManagement.Library.TaskFramework;
-using ElteLix.AssetManagement.Library.Utilities;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Logging;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Resources;
 using System;
