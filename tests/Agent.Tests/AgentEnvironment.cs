@@ -27,6 +27,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
 
             WriteConfiguration(this.DataPath, Configuration("https://127.0.0.1:1", "128"));
             AgentConfiguration.LoadConfiguration();
+            Directory.CreateDirectory(AgentConfiguration.Instance.Product.AssetManagementPath);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimulatedDevices.xml"), Path.Combine(AgentConfiguration.Instance.Product.AssetManagementPath, "SimulatedDevices.xml"));
             Logger.InitializeDefaultLoggingWithAssetManagement("AgentTests");
         }
 
