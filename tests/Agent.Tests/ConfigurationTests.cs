@@ -23,7 +23,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             try
             {
                 var configuration = AgentConfiguration.Instance;
-                Assert.Equal("https://127.0.0.1:1/ManagedPrintServices/MetersAndAlerts", configuration.Communication.ServerUrl);
+                Assert.Equal(this.environment.ServerUrl + "/ManagedPrintServices/MetersAndAlerts", configuration.Communication.ServerUrl);
                 Assert.False(configuration.Communication.EnforceCertificateValidation);
                 Assert.Equal(TimeSpan.FromMinutes(5), configuration.AgentService.ProcessCollectedDataInterval);
                 Assert.Equal(ServiceUpdateType.Download, configuration.AgentService.UpdateType);
@@ -45,7 +45,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             }
             finally
             {
-                AgentEnvironment.WriteConfiguration(this.environment.DataPath, AgentEnvironment.Configuration("https://127.0.0.1:1", "128"));
+                AgentEnvironment.WriteConfiguration(this.environment.DataPath, AgentEnvironment.Configuration(this.environment.ServerUrl, "128"));
                 AgentConfiguration.LoadConfiguration();
             }
         }
@@ -74,7 +74,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             }
             finally
             {
-                AgentEnvironment.WriteConfiguration(this.environment.DataPath, AgentEnvironment.Configuration("https://127.0.0.1:1", "128"));
+                AgentEnvironment.WriteConfiguration(this.environment.DataPath, AgentEnvironment.Configuration(this.environment.ServerUrl, "128"));
                 AgentConfiguration.LoadConfiguration();
             }
         }
