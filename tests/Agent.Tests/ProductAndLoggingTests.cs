@@ -77,7 +77,40 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             var fileLogger = Logger.GetLoggers().OfType<FileLogger>().Single();
             Assert.Equal(Path.Combine(this.environment.DataPath, "Diagnostics", "AgentTests.log"), fileLogger.LogFilename);
             Assert.Equal(128L * 1024 * 1024, fileLogger.MaxLogSizeInBytes);
+            Assert.Contains("marker 42", ReadShared(fileLogger.LogFilename));
             Assert.Throws<InvalidOperationException>(() => Logger.InitializeUpdaterLogging("Updater", Path.Combine(this.environment.DataPath, "Updates")));
+        }
+
+        [Fact]
+        public void UpdaterLoggingWritesToItsOwnFolder()
+        {
+            string folder = Path.Combine(this.environment.DataPath, "Updates");
+            var updater = AppDomain.CreateDomain("Updater", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                updater.SetData("folder", folder);
+                updater.DoCallBack(LogAsTheUpdater);
+            }
+            finally
+            {
+                AppDomain.Unload(updater);
+            }
+
+            Assert.Contains("updating", ReadShared(Path.Combine(folder, "Updater.log")));
+        }
+
+        private static void LogAsTheUpdater()
+        {
+            Logger.InitializeUpdaterLogging("Updater", (string)AppDomain.CurrentDomain.GetData("folder"));
+            Logger.Log("updating");
+        }
+
+        private static string ReadShared(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         [Fact]
