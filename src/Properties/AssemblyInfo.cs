@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using ElteLix.ManagedPrintServices.Client.Agent.Common.Attributes;
 
 [assembly: AssemblyTitle("ElteLix Managed Print Services Agent Common Library")]
@@ -17,5 +16,3 @@ using ElteLix.ManagedPrintServices.Client.Agent.Common.Attributes;
 [assembly: AssemblyServiceName("ElteLixMpsAgent")]
 [assembly: AssemblyProductBrand("Evritro")]
 [assembly: AssemblyPoweredByLabel("Powered by ElteLix")]
-
-[assembly: InternalsVisibleTo("ElteLix.ManagedPrintServices.Client.Agent.Tests")]

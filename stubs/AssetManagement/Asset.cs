@@ -10,8 +10,10 @@ namespace ElteLix.AssetManagement.Asset
     using System.Linq;
     using System.Net;
     using System.Threading;
+    using ElteLix.AssetManagement.Collectors;
     using ElteLix.AssetManagement.Configuration;
     using ElteLix.AssetManagement.Eventing;
+    using ElteLix.AssetManagement.Library.Logging;
     using ElteLix.AssetManagement.Library.Snmp;
     using ElteLix.AssetManagement.Snmp;
 
@@ -148,7 +150,7 @@ namespace ElteLix.AssetManagement.Asset
 
                         if (profileName != null)
                         {
-                            data["ProfileName"] = profileName;
+                            data[AssetDataNames.ProfileName] = profileName;
                         }
 
                         answered.Add(list[i]);
@@ -163,6 +165,7 @@ namespace ElteLix.AssetManagement.Asset
                 this.OperationProgress?.Invoke(this, new OperationProgressEventArgs(i + 1, list.Count));
             }
 
+            Logger.Log("[{0}] {1} of {2} assets answered.", this.GetType().Name, answered.Count, list.Count);
             return answered;
         }
 

@@ -5,7 +5,6 @@ namespace ElteLix.AssetManagement.Collectors
 {
     public static class AssetDataNames
     {
-        public const string Identifier = "Asset.Identifier";
         public const string IPAddress = "Asset.IPAddress";
         public const string Hostname = "Asset.Hostname";
         public const string ReadTime = "Asset.ReadTime";

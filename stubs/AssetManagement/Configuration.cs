@@ -17,16 +17,6 @@ namespace ElteLix.AssetManagement.Configuration
 
     public interface ISnmpConfiguration
     {
-        string DefaultCommunity { get; }
-
-        int DefaultPort { get; }
-
-        int RequestRetries { get; }
-
-        int RequestTimeout { get; }
-
-        int PingRequestDelay { get; }
-
         ISnmpProtocolConfigurations ProtocolConfigurations { get; }
 
         ISnmpProtocolConfiguration GetSnmpProtocolConfigurationByName(string name);

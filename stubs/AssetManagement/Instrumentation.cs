@@ -41,14 +41,11 @@ namespace ElteLix.AssetManagement.Library.Utility
         protected PerformanceCounterPublisher(string categoryName, string categoryHelp, bool multiInstance)
         {
             this.CategoryName = categoryName;
-            this.CategoryHelp = categoryHelp;
             this.MultiInstance = multiInstance;
             this.counterNames = new HashSet<string>(this.CreateCounters().Select(counter => counter.CounterName));
         }
 
         public string CategoryName { get; }
-
-        public string CategoryHelp { get; }
 
         public bool MultiInstance { get; }
 

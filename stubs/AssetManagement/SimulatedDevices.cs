@@ -19,6 +19,7 @@ namespace ElteLix.AssetManagement.Asset
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
+    using ElteLix.AssetManagement.Collectors;
     using ElteLix.AssetManagement.Configuration;
     using ElteLix.AssetManagement.Library.ExtensionMethods;
     using ElteLix.AssetManagement.Snmp;
@@ -70,9 +71,9 @@ namespace ElteLix.AssetManagement.Asset
                 data[(string)value.Attribute("Name")] = value.Name == "Table" ? (object)ToTable(value) : value.Value;
             }
 
-            data["Asset.IPAddress"] = address.IPAddress;
-            data["Asset.Hostname"] = (string)device.Attribute("Hostname") ?? address.Hostname;
-            data["Asset.ReadTime"] = DateTime.Now;
+            data[AssetDataNames.IPAddress] = address.IPAddress;
+            data[AssetDataNames.Hostname] = (string)device.Attribute("Hostname") ?? address.Hostname;
+            data[AssetDataNames.ReadTime] = DateTime.Now;
             data["Asset.SnmpSettings.Community"] = (string)device.Attribute("Community");
             data["Asset.SnmpSettings.Port"] = address.Port;
             return data;

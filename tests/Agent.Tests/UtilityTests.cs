@@ -75,6 +75,18 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
         }
 
         [Fact]
+        public void SafeHandleIsAccessedOnlyWhileOpen()
+        {
+            var handle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(new IntPtr(42), false);
+            IntPtr seen = IntPtr.Zero;
+            Assert.True(Utility.AccessSafeHandle(handle, raw => seen = raw));
+            Assert.Equal(new IntPtr(42), seen);
+
+            handle.Close();
+            Assert.False(Utility.AccessSafeHandle(handle, raw => throw new InvalidOperationException()));
+        }
+
+        [Fact]
         public void SecondInstanceIsNotTheOnlyOne()
         {
             string name = "AgentTestsInstance" + Guid.NewGuid().ToString("N");
