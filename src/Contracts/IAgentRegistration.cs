@@ -27,7 +27,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts
         /// </summary>
         /// <param name="agentRegistrationCode">The agent registration code.</param>
         /// <param name="agentRegistrationRequest">The agent registration request.</param>
-        /// <returns>Registration id</returns>
+        /// <returns>The registration</returns>
         [OperationContract]
         [WebInvoke(RequestFormat = WebMessageFormat.Json,
             UriTemplate = "Register/{agentRegistrationCode}", Method = "POST",

@@ -37,7 +37,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Integration
             (AgentConfiguration.CommunicationConfiguration config, IEnumerable<Api> publicApis, out bool changesDetected)
         {
             AgentConfiguration.ProxyConfiguration proxy = config.Proxy;
-            // The system default is used when there is no proxy or its type is not Manual.
+            // The system default is used when there is no proxy or its type is not Custom.
             bool useSystemDefault = proxy == null || proxy.ProxyType != AgentConfiguration.ProxyType.Custom;
             string proxyUrl = String.Format(
                 "http://{0}:{1}", config.Proxy?.ServerAddress, config.Proxy?.ServerPort);
