@@ -111,9 +111,12 @@ agentsApi.MapGet("/{agentGuid}/CustomerKeys", (string agentGuid, string sitePass
 });
 
 agentsApi.MapGet("/{agentGuid}/Devices", (string agentGuid, HttpRequest request) =>
-    Authenticated(request, agentGuid, out _)
+{
+    log.LogInformation("Devices of {Agent}", agentGuid);
+    return Authenticated(request, agentGuid, out _)
         ? Results.Json(devices.GetOrAdd(agentGuid, _ => new List<JsonNode>()))
-        : Results.Unauthorized());
+        : Results.Unauthorized();
+});
 
 agentsApi.MapPost("/{agentGuid}/Devices", async (string agentGuid, HttpRequest request) =>
 {

@@ -20,11 +20,11 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
     [Collection("Agent")]
     public class TaskActionTests
     {
-        private static List<PublishEventArgs> Run(IPublishEvent action, object configuration)
+        private static List<PublishEventArgs> Run(IPublishEvent action, object configuration, CancellationTokenSource cancellation = null)
         {
             var events = new List<PublishEventArgs>();
             action.PublishEvent += (sender, e) => events.Add(e);
-            ((ITaskActionExecutionHandler)action).Execute(configuration, new CancellationTokenSource());
+            ((ITaskActionExecutionHandler)action).Execute(configuration, cancellation ?? new CancellationTokenSource());
             return events;
         }
 
@@ -73,6 +73,17 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             Assert.Equal("Status", collected.CollectionProfile);
             Assert.Null(collected.Meters);
             Assert.Equal("OperationCompleted", events.Last().EventName);
+        }
+
+        [Fact]
+        public void CancelledDiscoveryPublishesItsCancellation()
+        {
+            var cancellation = new CancellationTokenSource();
+            cancellation.Cancel();
+
+            var events = Run(new DeviceDiscoveryTaskAction(), new DiscoveryConfiguration { ScanRanges = new[] { "127.0.1.10" } }, cancellation);
+
+            Assert.Equal(new[] { "OperationStarted", "OperationCancelled" }, events.Select(e => e.EventName));
         }
 
         [Fact]
