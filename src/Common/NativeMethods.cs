@@ -34,11 +34,6 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
         {
             SC_MANAGER_CONNECT = 0x0001,
             SC_MANAGER_CREATE_SERVICE = 0x0002,
-            SC_MANAGER_ENUMERATE_SERVICE = 0x0004,
-            SC_MANAGER_LOCK = 0x0008,
-            SC_MANAGER_QUERY_LOCK_STATUS = 0x0010,
-            SC_MANAGER_MODIFY_BOOT_CONFIG = 0x0020,
-            SC_MANAGER_ALL_ACCESS = 0xF003F,
         }
 
         [Flags]
@@ -47,23 +42,14 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
             SERVICE_QUERY_CONFIG = 0x0001,
             SERVICE_CHANGE_CONFIG = 0x0002,
             SERVICE_QUERY_STATUS = 0x0004,
-            SERVICE_ENUMERATE_DEPENDENTS = 0x0008,
             SERVICE_START = 0x0010,
-            SERVICE_STOP = 0x0020,
-            SERVICE_PAUSE_CONTINUE = 0x0040,
-            SERVICE_INTERROGATE = 0x0080,
-            SERVICE_USER_DEFINED_CONTROL = 0x0100,
-            DELETE = 0x10000,
-            SERVICE_DELETE = DELETE,
+            SERVICE_DELETE = 0x10000,
             SERVICE_ALL_ACCESS = 0xF01FF,
         }
 
         internal enum ServiceErrorControl
         {
-            SERVICE_ERROR_IGNORE = 0x00000000,
             SERVICE_ERROR_NORMAL = 0x00000001,
-            SERVICE_ERROR_SEVERE = 0x00000002,
-            SERVICE_ERROR_CRITICAL = 0x00000003,
         }
 
         internal enum ServiceConfig2InfoLevel : uint
@@ -79,10 +65,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 
         internal enum ServiceConfigAction : uint
         {
-            SC_ACTION_NONE = 0,
             SC_ACTION_RESTART = 1,
-            SC_ACTION_REBOOT = 2,
-            SC_ACTION_RUN_COMMAND = 3,
         }
 
         internal enum WTSResponse
