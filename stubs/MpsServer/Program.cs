@@ -50,7 +50,7 @@ agentsApi.MapPost("/Register/{code}", async (string code, HttpRequest request) =
     log.LogInformation("Register with code {Code}: {Body}", code, body?.ToJsonString());
     if (!codes.TryGetValue(code, out string customerName))
     {
-        return Results.Json(new { Status = 401, Message = "Unknown registration code" });
+        return Results.Json(RegistrationRefusal("Unknown registration code"));
     }
 
     string agentGuid = (string)body?["AgentGuid"] ?? Guid.NewGuid().ToString();
@@ -65,7 +65,7 @@ agentsApi.MapPost("/Update", async (HttpRequest request) =>
     log.LogInformation("Update: {Body}", body?.ToJsonString());
     return agents.TryGetValue((string)body?["AgentGuid"] ?? string.Empty, out var agent)
         ? Results.Json(RegistrationAnswer(agent))
-        : Results.Json(new { Status = 401, Message = "Unknown agent" });
+        : Results.Json(RegistrationRefusal("Unknown agent"));
 });
 
 agentsApi.MapGet("/PublicApis", (HttpRequest request) =>
@@ -149,6 +149,9 @@ agentsApi.MapPost("/{agentGuid}/Devices", async (string agentGuid, HttpRequest r
 });
 
 app.Run();
+
+// A refusal still carries the members AgentRegistrationResponse requires, empty.
+object RegistrationRefusal(string message) => new { Status = 401, Message = message, AgentGuid = string.Empty, CustomerName = string.Empty, Credentials = (object)null };
 
 object RegistrationAnswer(Agent agent)
 {
