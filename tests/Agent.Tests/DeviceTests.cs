@@ -69,6 +69,10 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             var custom = Assert.Single(device.CustomProperties);
             Assert.Equal("Asset.Custom.Floor", custom.Name);
             Assert.Equal(typeof(string).FullName, custom.Type);
+
+            var empty = new Alert { Code = AlertCode.InputMediaSupplyEmpty };
+            Assert.False(new Alerts { empty, empty }.Equals(new Alerts { empty, alert }));
+            Assert.Single(new HashSet<Status> { new Status { DisplayText = "Ready" }, new Status { DisplayText = "READY" } });
         }
 
         [Fact]
@@ -103,6 +107,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
   </Devices>
 </StatusConfiguration>";
             var configuration = BaseContract.FromXml<StatusConfiguration>(xml);
+            var walk = BaseContract.FromXml<RemoteDeviceWalkConfiguration>($@"<RemoteDeviceWalkConfiguration xmlns=""{Ns}""><Web><Timeout>70000</Timeout></Web></RemoteDeviceWalkConfiguration>");
+            Assert.Equal(70000, walk.Web.Timeout);
 
             Assert.Equal(100, configuration.Settings.ResultPosting.BatchSize);
             Assert.Equal("public", configuration.Settings.Snmp.DefaultCommunity);

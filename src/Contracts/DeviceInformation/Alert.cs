@@ -279,8 +279,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.DeviceInformation
             }
 
             // Order and duplicates are ignored: Except works on distinct items, so {A, A, B}
-            // equals {A, B, B}.
-            return Count == other.Count && !this.Except(other).Any();
+            // equals {A, B, B}; it runs both ways, so {A, A} does not equal {A, B}.
+            return Count == other.Count && !this.Except(other).Any() && !other.Except(this).Any();
         }
 
         public override bool Equals(object obj)

@@ -116,7 +116,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.DeviceInformation
             return this.deviceStatus.GetHashCode() ^
                    this.printerStatus.GetHashCode() ^
                    this.errorState.GetHashCode() ^
-                   (this.DisplayText != null ? this.DisplayText.GetHashCode() : 0) ^
+                   (this.DisplayText != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(this.DisplayText) : 0) ^
                    (this.Alerts != null ? this.Alerts.GetHashCode() : 0);
         }
     }

@@ -51,8 +51,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.Tasks
                 return false;
             }
 
-            // Compared ignoring case, yet GetHashCode is case-sensitive, so equal expressions
-            // differing in case can hash differently.
+            // Compared ignoring case, as GetHashCode hashes.
             return string.Equals(this.Expression, other.Expression, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -68,7 +67,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.Tasks
                 return 0;
             }
 
-            return this.Expression.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Expression);
         }
         #endregion
     }

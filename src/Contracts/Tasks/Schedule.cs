@@ -222,7 +222,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.Tasks
         public override int GetHashCode()
         {
             return this.Enabled.GetHashCode() ^
-                   (this.TimeZone != null ? this.TimeZone.GetHashCode() : 0) ^
+                   (this.TimeZone != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(this.TimeZone) : 0) ^
                    (this.Interval != null ? this.Interval.GetHashCode() : 0) ^
                    (this.Calendar != null ? this.Calendar.GetHashCode() : 0) ^
                    (this.Cron != null ? this.Cron.GetHashCode() : 0);

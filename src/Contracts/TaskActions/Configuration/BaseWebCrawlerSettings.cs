@@ -33,10 +33,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.TaskActions.Config
 
             set
             {
-                // Out-of-range values, zero and negatives included, fall back to 30000 rather than
-                // to DefaultWebTimeout, so the two defaults can differ. The cap is
-                // ushort.MaxValue, so 70000 becomes 30000.
-                timeout = value > 0 && value <= ushort.MaxValue ? value : 30000;
+                // Zero and negatives fall back to DefaultWebTimeout; any positive value is kept.
+                timeout = value > 0 ? value : AssetManagementConfiguration.DefaultWebTimeout;
             }
         }
 

@@ -17,7 +17,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.TaskActions.Config
     [DataContract(Namespace = Namespaces.TaskActions.Configuration)]
     public sealed partial class Device : BaseDataContract, IAsset, IAssetAddressing
     {
-        private ISnmpAssetAddress snmpAddress;
+        private volatile ISnmpAssetAddress snmpAddress;
         private object lockObj;
 
         /// <summary>
@@ -137,14 +137,17 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.TaskActions.Config
                     {
                         if (snmpAddress == null)
                         {
-                            // With no IP address the address is built from the hostname alone.
+                            // With no IP address the address is built from the hostname alone. It is
+                            // built in a local and published only once complete, so a reader that
+                            // skips the lock never sees it without its protocol configuration.
+                            SnmpAssetAddress address;
                             if (IPAddress == null)
                             {
-                                snmpAddress = new SnmpAssetAddress(Hostname, Port, Community);
+                                address = new SnmpAssetAddress(Hostname, Port, Community);
                             }
                             else
                             {
-                                snmpAddress = new SnmpAssetAddress(IPAddress, Hostname, Port, Community);
+                                address = new SnmpAssetAddress(IPAddress, Hostname, Port, Community);
                             }
 
                             // Lookup order: the protocol configuration named by the device's
@@ -166,8 +169,10 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Contracts.TaskActions.Config
 
                             if (snmpConfig != null)
                             {
-                                snmpAddress.DefaultSnmpProtocolConfiguration = snmpConfig;
+                                address.DefaultSnmpProtocolConfiguration = snmpConfig;
                             }
+
+                            snmpAddress = address;
                         }
                     }
                 }
