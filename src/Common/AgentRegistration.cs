@@ -148,7 +148,13 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			if (customerKeysFilename != null)
 			{
 				EnsureFolderExist(customerKeysFilename);
-				File.WriteAllText(customerKeysFilename, CustomerKeys.StringifyAsJsonData());
+				// The keys are kept encrypted with the agent's password, as LoadCustomerKeys reads them.
+				File.WriteAllText(customerKeysFilename, new CustomerKeys()
+				{
+					PrivateKey = CustomerKeys.PrivateKey?.EncryptWithPassword(Password),
+					StrongPublicKey = CustomerKeys.StrongPublicKey?.EncryptWithPassword(Password),
+					WeakPublicKey = CustomerKeys.WeakPublicKey
+				}.StringifyAsJsonData());
 			}
 		}
 
@@ -176,7 +182,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			else
 				decrypted = content.DecryptWithPassword(password, salt.DecodeFromBase64());
 
-			return Json.StringifyAsJson(new { Data = decrypted }).DeJsonize<AgentRegistrationResponse>();
+			return new AgentRegistrationResponse { Data = decrypted.DeJsonize<AgentRegistrationData>() };
 		}
 
 		public static byte[] EncryptLegacyMPSCustomerSecret(byte[] jsonBytes, byte[] ivIn16Bytes)
@@ -396,7 +402,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			var keyFileName = AgentConfiguration.AgentConfiguration.Instance.Communication.ConfigFilename;
 			if (keyFileName.EndsWith("mastercert.pgz"))
 				keyFileName = null;
-			var filename = PathUtility.GetBrandedProductPath() + (keyFileName ?? "CustomerKeys.json");
+			var filename = keyFileName == null ? PathUtility.GetBrandedProductPath() + "CustomerKeys.json" : Path.Combine(Path.GetDirectoryName(keyFileName), "CustomerKeys.json");
 			return filename;
 		}
 

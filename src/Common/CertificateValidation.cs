@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -12,8 +13,9 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 		/// <param name="enforceCertificateValidation">
 		/// If <c>true</c>, we set ServerCertificateValidationCallback to <c>null</c> so that it uses
 		/// the default validation.
-		/// If <c>false</c>, we set ServerCertificateValidationCallback to a function that always returns
-		/// <c>true</c>, mostly used with self-signed certificates.
+		/// If <c>false</c>, we set ServerCertificateValidationCallback to a function that accepts any
+		/// certificate of the configured server (host and port), mostly used with self-signed
+		/// certificates; connections to other hosts keep the default validation.
 		/// </param>
 		public static void Setup(bool enforceCertificateValidation)
 		{
@@ -23,7 +25,10 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			}
 			else
 			{
-				ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => true;
+				Uri.TryCreate(AgentConfiguration.AgentConfiguration.Instance.Communication.ServerUrl, UriKind.Absolute, out Uri server);
+				ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
+					sslPolicyErrors == SslPolicyErrors.None || (server != null && sender is HttpWebRequest request
+						&& Uri.Compare(request.RequestUri, server, UriComponents.HostAndPort, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0);
 			}
 		}
 	}

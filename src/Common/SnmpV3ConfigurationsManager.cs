@@ -24,7 +24,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			{
 				if (!LoadPrivateKey())
 					throw new InvalidOperationException("Cannot load CustomerKeys to encrypt SNMPv3 Configurations." + PossibleFix());
-				EncryptPasswords(configurations.Configurations);
+				if (!EncryptPasswords(configurations.Configurations))
+					throw new InvalidOperationException("Cannot encrypt SNMPv3 Configurations.");
 			}
 		}
 
@@ -34,7 +35,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common
 			{
 				if (!LoadPrivateKey())
 					throw new InvalidOperationException("Cannot load CustomerKeys to decrypt SNMPv3 Configurations." + PossibleFix());
-				DecryptPasswords(configurations.Configurations);
+				if (!DecryptPasswords(configurations.Configurations))
+					throw new InvalidOperationException("Cannot decrypt SNMPv3 Configurations.");
 			}
 		}
 

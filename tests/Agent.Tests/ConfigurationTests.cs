@@ -57,6 +57,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             root.Element(AgentEnvironment.Ns + "AgentService").Element(AgentEnvironment.Ns + "DeviceStatusCacheCleanUpInterval").Value = "3.00:00:00";
             root.Element(AgentEnvironment.Ns + "AgentService").Element(AgentEnvironment.Ns + "UpdateType").Value = "sometimes";
             root.Element(AgentEnvironment.Ns + "Communication").Element(AgentEnvironment.Ns + "Proxy").Element(AgentEnvironment.Ns + "Type").Value = "Custom";
+            root.Element(AgentEnvironment.Ns + "Communication").Element(AgentEnvironment.Ns + "Proxy").Element(AgentEnvironment.Ns + "Authentication").Remove();
             AgentEnvironment.WriteConfiguration(this.environment.DataPath, root);
             try
             {
@@ -65,6 +66,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
                 Assert.Contains("https", error.Message);
                 Assert.Contains("Proxy Server Address cannot be blank", error.Message);
                 Assert.Contains("'1024MB' (-5)", error.Message);
+                Assert.Contains("'Username'", error.Message);
 
                 var configuration = AgentConfiguration.Instance;
                 Assert.Equal(string.Empty, configuration.Communication.ServerUrl);

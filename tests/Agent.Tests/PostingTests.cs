@@ -84,7 +84,9 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
                 mfp.PushToMfpServiceIfInstalled(registration, AgentConfiguration.Instance.Communication, out bool changed);
                 Assert.True(changed);
                 Assert.True(mfp.MfpClientGotCustomerKey);
-                Assert.Contains("\"Agents\"", File.ReadAllText(Path.Combine(mfpData, "Configuration", "Communication.json")));
+                string communication = File.ReadAllText(Path.Combine(mfpData, "Configuration", "Communication.json"));
+                Assert.Contains("\"Agents\"", communication);
+                Assert.Contains("\"Enabled\":false", communication);
 
                 mfp.PushToMfpServiceIfInstalled(registration, AgentConfiguration.Instance.Communication, out changed);
                 Assert.False(changed);

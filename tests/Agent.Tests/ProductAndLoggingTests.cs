@@ -99,6 +99,26 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             Assert.Contains("updating", ReadShared(Path.Combine(folder, "Updater.log")));
         }
 
+        [Fact]
+        public void DefaultLoggingWithoutTheConfigurationFallsBackToTrace()
+        {
+            var unconfigured = AppDomain.CreateDomain("Unconfigured", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                unconfigured.DoCallBack(LogWithoutTheConfiguration);
+            }
+            finally
+            {
+                AppDomain.Unload(unconfigured);
+            }
+        }
+
+        private static void LogWithoutTheConfiguration()
+        {
+            Logger.InitializeDefaultLogging("Unconfigured");
+            Assert.IsType<TraceLogger>(Assert.Single(Logger.GetLoggers()));
+        }
+
         private static void LogAsTheUpdater()
         {
             Logger.InitializeUpdaterLogging("Updater", (string)AppDomain.CurrentDomain.GetData("folder"));
@@ -119,6 +139,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             string folder = Path.Combine(this.environment.DataPath, "rotation");
             using (var logger = new FileLogger("Rotating", folder, false, true, 512))
             {
+                Assert.Empty(logger.GetArchivedFiles());
                 for (int i = 0; i < 40; i++)
                 {
                     logger.Log("line {0} of a log that grows past its size", i);
@@ -133,6 +154,18 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
                     Assert.Single(zip.Entries);
                 }
             }
+
+            // A log that cannot be moved into its archive folder is kept, not truncated.
+            File.WriteAllText(Path.Combine(folder, "BlockedLogArchive"), "a file where the archive folder should be");
+            using (var logger = new FileLogger("Blocked", folder, false, true, 512))
+            {
+                for (int i = 0; i < 40; i++)
+                {
+                    logger.Log("line {0} of a log that grows past its size", i);
+                }
+            }
+
+            Assert.Contains("line 0 of", File.ReadAllText(Path.Combine(folder, "Blocked.log")));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Text;
@@ -48,10 +49,14 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             Assert.Null(registration.CustomerKeys);
 
             Assert.Contains(registration.GetPublicApis(), api => api.Name == "Agents" && api.Endpoint.StartsWith(this.environment.ServerUrl));
+            // Certificate validation is off for the configured server alone, not for another host.
+            var otherHost = WebRequest.Create(this.environment.ServerUrl.Replace("127.0.0.1", "localhost") + "/ManagedPrintServices/MetersAndAlerts/Agents/PublicApis");
+            Assert.Equal(WebExceptionStatus.TrustFailure, Assert.Throws<WebException>(() => otherHost.GetResponse().Dispose()).Status);
 
             Assert.True(registration.AcquireCustomerKeysWhenMissing());
             Assert.StartsWith("<RSAKeyValue>", registration.CustomerKeys.PrivateKey);
             Assert.False(registration.AcquireCustomerKeysWhenMissing());
+            Assert.DoesNotContain(registration.CustomerKeys.PrivateKey, File.ReadAllText(PathUtility.GetBrandedProductPath() + "CustomerKeys.json"));
 
             var reloaded = new AgentRegistration();
             Assert.True(reloaded.TryLoadRegistration());
@@ -81,6 +86,10 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
             SnmpV3ConfigurationsManager.Instance.RsaDecryptPasswords(configurations);
             Assert.Equal("authentication", configurations.Configurations[0].AuthenticationPassword);
             Assert.Equal(v3.PrivacyPassword, SnmpV3ConfigurationsManager.Copy(configurations.Configurations[0]).PrivacyPassword);
+
+            // A password kept in the clear cannot be decrypted.
+            var undecryptable = new SnmpV3Configurations { Configurations = new[] { new SnmpV3Configuration { AuthenticationPassword = "a-clear-text-password-that-is-long-enough!" } } };
+            Assert.Throws<InvalidOperationException>(() => SnmpV3ConfigurationsManager.Instance.RsaDecryptPasswords(undecryptable));
 
             Assert.False(SnmpV3ConfigurationsManager.Validate(new SnmpV3Configuration { PrivacyProtocol = "AES", PrivacyPassword = "longenough" }));
             Assert.False(SnmpV3ConfigurationsManager.Validate(new SnmpV3Configuration { AuthenticationProtocol = "MD5", AuthenticationPassword = "short" }));

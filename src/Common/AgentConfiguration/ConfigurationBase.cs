@@ -79,7 +79,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.AgentConfiguration
 			// The namespace is taken from the root element so that child lookups match the
 			// document's namespace.
 			this.NS = rootConfig.Name.Namespace;
-			this.Config = rootConfig.Element(this.NS + this.Name);
+			// A missing section is read as an empty one, so each of its elements is reported missing.
+			this.Config = rootConfig.Element(this.NS + this.Name) ?? new XElement(this.NS + this.Name);
 
 			// Order matters: validation checks the values parsing produced, and ThrowErrors then
 			// reports both lists together.

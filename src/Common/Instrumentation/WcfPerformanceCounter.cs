@@ -98,8 +98,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Instrumentation
         /// <inheritdoc />
         protected override CounterCreationData[] CreateCounters()
         {
-            // Accumulated byte and duration totals live in 32-bit counters and grow with every
-            // call.
+            // Accumulated byte and duration totals grow with every call, so they live in 64-bit
+            // counters.
             return new[] {
                 new CounterCreationData(
                     counterName: Calls,
@@ -109,17 +109,17 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Instrumentation
                 new CounterCreationData(
                     counterName: CallDuration,
                     counterHelp: "Accumulated duration of calls in milliseconds.",
-                    counterType: PerformanceCounterType.NumberOfItems32
+                    counterType: PerformanceCounterType.NumberOfItems64
                 ),
                 new CounterCreationData(
                     counterName: BytesSent,
                     counterHelp: "Total number of bytes sent.",
-                    counterType: PerformanceCounterType.NumberOfItems32
+                    counterType: PerformanceCounterType.NumberOfItems64
                 ),
                 new CounterCreationData(
                     counterName: BytesReceived,
                     counterHelp: "Total number of bytes received.",
-                    counterType: PerformanceCounterType.NumberOfItems32
+                    counterType: PerformanceCounterType.NumberOfItems64
                 )
             };
         }

@@ -49,7 +49,7 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Integration
             }
 
             // Proxy configuration
-            ProxyConfiguration proxyConfig = new ProxyConfiguration(useSystemDefault, proxyUrl, proxyUsername, proxyPassword);
+            ProxyConfiguration proxyConfig = new ProxyConfiguration(!useSystemDefault, proxyUrl, proxyUsername, proxyPassword);
 
             // Communication configuration
             CommunicationConfiguration communicationConfig = new CommunicationConfiguration(publicApis, proxyConfig);

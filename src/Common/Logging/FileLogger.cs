@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -127,6 +128,12 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
             // Takes match folder and filter to make latest files sorted by datetime descending (newest first).
             // without messing around with sorting ourselves.
             var dirInfo = new DirectoryInfo(folder);
+            // No folder yet, for example before the first rotation, means no files.
+            if (!dirInfo.Exists)
+            {
+                return Enumerable.Empty<string>();
+            }
+
             // Only the top level of the folder is searched; OfType drops directories that match
             // the pattern.
             var fileSystemInfoList = dirInfo.GetFileSystemInfos(searchPattern);
@@ -258,9 +265,9 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
             }
 
             var archivedFilename = Path.GetFileNameWithoutExtension(LogFilename);
-            // The sortable format gives "2024-05-01T13:45:10"; colons are replaced because they
-            // are not allowed in Windows file names, giving "2024-05-01T13-45-10".
-            var timestamp = DateTime.Now.ToString("s").Replace(@":", @"-");
+            // The sortable format with milliseconds and dashes for colons, which are not allowed in
+            // Windows file names, gives "2024-05-01T13-45-10.123".
+            var timestamp = DateTime.Now.ToString("yyyy-MM-dd'T'HH-mm-ss.fff", CultureInfo.InvariantCulture);
             var backupFilename = Path.Combine(LogArchiveFolder, archivedFilename + "_" + timestamp + ".log.zip");
             var tempFilename = Path.Combine(LogArchiveFolder, archivedFilename + "_" + timestamp + ".log");
 
@@ -274,8 +281,8 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
                     Directory.CreateDirectory(LogArchiveFolder);
                 }
 
-                // Clears a leftover temp file with the same second-resolution name, which would
-                // otherwise make File.Move fail.
+                // Clears a leftover temp file with the same millisecond-resolution name, which
+                // would otherwise make File.Move fail.
                 Utility.DeleteFile(tempFilename);
 
                 // Fast rename log file (without locks)
@@ -286,13 +293,13 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
             }
             catch (Exception e)
             {
-                // If the move fails, the old file stays in place and is reopened below in Create
-                // mode, which truncates it.
+                // If the move fails, the old file stays in place and is reopened below in Append
+                // mode, so its contents are kept.
                 LogLogError("Failed to rotate log file to {0} with errors: {1}", backupFilename, e.Message);
             }
 
-            // open a new log file
-            PrepareLogStream(false);
+            // open a new log file, or the old one again when it could not be moved
+            PrepareLogStream(true);
         }
 
         private void ArchiveLogFile(string tempFilename, string backupFilename, EventWaitHandle archivedEvent)

@@ -99,13 +99,13 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Logging
                     SourceName = sourceName ?? "";
                     LogError(ex,
                         "[Logger.InitializeDefaultLogging] Failed to get Agent Configuration. Resorting to trace logging.");
+                    // Product information and configuration would read the failing configuration again.
+                    return;
                 }
 
                 SourceName = sourceName ?? "";
                 // Runs after SourceName is set so these lines are not dropped by the null check.
                 LogProductInformation();
-                // Still reads the configuration instance even if it failed above, so an exception
-                // here escapes after logging is marked initialized.
                 LogConfiguration();
             }
         }

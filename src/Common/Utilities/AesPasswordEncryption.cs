@@ -47,6 +47,12 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Utilities
         public static byte[] DecryptWithFactorySecret(byte[] blob) => Decrypt(FactorySecret, blob);
 
         /// <summary>
+        /// Encrypts the text with the password into the Base64 text that DecryptWithPassword reads.
+        /// </summary>
+        public static string EncryptWithPassword(this string text, string password) =>
+            Convert.ToBase64String(EncryptWithPassword(password, Encoding.UTF8.GetBytes(text)));
+
+        /// <summary>
         /// Decrypts Base64 text encrypted with the password; text that is not encrypted (keys kept
         /// in the clear) is returned as it is.
         /// </summary>

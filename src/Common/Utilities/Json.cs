@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -7,8 +6,7 @@ using Newtonsoft.Json.Serialization;
 namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Utilities
 {
     /// <summary>
-    /// JSON text of objects and back. Reading is lenient: members may be missing, and an object
-    /// member may arrive as a string that holds its JSON text.
+    /// JSON text of objects and back. Reading is lenient: members may be missing.
     /// </summary>
     public static class Json
     {
@@ -27,33 +25,12 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Utilities
 
         private sealed class LenientContractResolver : DefaultContractResolver
         {
-            private readonly JsonConverter embeddedJsonConverter = new EmbeddedJsonConverter();
-
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 var property = base.CreateProperty(member, memberSerialization);
                 property.Required = Required.Default;
-                if (property.Converter == null && property.PropertyType.IsClass && property.PropertyType != typeof(string))
-                {
-                    property.Converter = this.embeddedJsonConverter;
-                }
-
                 return property;
             }
-        }
-
-        private sealed class EmbeddedJsonConverter : JsonConverter
-        {
-            public override bool CanWrite => false;
-
-            public override bool CanConvert(Type objectType) => true;
-
-            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
-                reader.TokenType == JsonToken.String
-                    ? JsonConvert.DeserializeObject((string)reader.Value, objectType, Settings)
-                    : serializer.Deserialize(reader, objectType);
-
-            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
         }
     }
 }

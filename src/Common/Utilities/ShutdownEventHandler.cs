@@ -87,11 +87,12 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Common.Utilities
         private void WaitCallback(Object state, bool timedOut)
         {
             // Dispose clears the action, so a callback racing with disposal does nothing instead
-            // of running a released action.
-            if (actionOnShutdownEvent != null)
+            // of running a released action; the local copy keeps the check and the call together.
+            var action = actionOnShutdownEvent;
+            if (action != null)
             {
                 Logger.Log("[ShutdownEventHandler](WaitCallback) Executing actionOnShutdownEvent...");
-                actionOnShutdownEvent.Invoke();
+                action.Invoke();
             }
         }
 
