@@ -85,31 +85,30 @@ namespace ElteLix.ManagedPrintServices.Client.Agent.Tests
         public void UpdaterLoggingWritesToItsOwnFolder()
         {
             string folder = Path.Combine(this.environment.DataPath, "Updates");
-            var updater = AppDomain.CreateDomain("Updater", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                updater.SetData("folder", folder);
-                updater.DoCallBack(LogAsTheUpdater);
-            }
-            finally
-            {
-                AppDomain.Unload(updater);
-            }
-
+            InItsOwnDomain(LogAsTheUpdater, folder);
             Assert.Contains("updating", ReadShared(Path.Combine(folder, "Updater.log")));
         }
 
         [Fact]
         public void DefaultLoggingWithoutTheConfigurationFallsBackToTrace()
         {
-            var unconfigured = AppDomain.CreateDomain("Unconfigured", null, AppDomain.CurrentDomain.SetupInformation);
+            InItsOwnDomain(LogWithoutTheConfiguration);
+        }
+
+        /// <summary>
+        /// Runs the callback in a new application domain, where logging is not yet initialized.
+        /// </summary>
+        private static void InItsOwnDomain(CrossAppDomainDelegate callback, string folder = null)
+        {
+            var domain = AppDomain.CreateDomain("Logging", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                unconfigured.DoCallBack(LogWithoutTheConfiguration);
+                domain.SetData("folder", folder);
+                domain.DoCallBack(callback);
             }
             finally
             {
-                AppDomain.Unload(unconfigured);
+                AppDomain.Unload(domain);
             }
         }
 
